@@ -1,0 +1,7 @@
+namespace Honeywell.SPMFlex.MainApp.Platform
+{
+    public interface INetworkManager
+    {
+        NetworkStatus GetCurrentStatus();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Honeywell.SPMFlex.MainApp.Platform
+{
+    public class NetworkStatus
+    {
+        public string IPAddress { get; set; }
+    }
+}

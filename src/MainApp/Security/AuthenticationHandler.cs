@@ -1,0 +1,10 @@
+namespace Honeywell.SPMFlex.MainApp.Security
+{
+    public class AuthenticationHandler
+    {
+        public enum LoggedinState
+        {
+            FactoryTest
+        }
+    }
+}
