@@ -84,7 +84,7 @@ namespace Honeywell.SPMFlex.MainApp.Modbus
                 }
                 catch (Exception)
                 {
-                    reply = new byte[] { (byte)(request[0] | 0x80), ServerDeviceFailure };
+                    reply = ExceptionReply(request[0], ServerDeviceFailure);
                 }
 
                 byte[] message = new byte[HEADER_LENGTH + reply.Length];
@@ -112,13 +112,18 @@ namespace Honeywell.SPMFlex.MainApp.Modbus
             return true;
         }
 
+        private static byte[] ExceptionReply(byte function, byte exceptionCode)
+        {
+            return new byte[] { (byte)(function | 0x80), exceptionCode };
+        }
+
         private byte[] HandleRequest(byte[] request)
         {
             byte function = request[0];
             if (function != ReadHoldingRegisters && function != WriteSingleRegister &&
                 function != WriteMultipleRegisters)
             {
-                return new byte[] { (byte)(function | 0x80), IllegalFunction };
+                return ExceptionReply(function, IllegalFunction);
             }
 
             int address = BigEndianBitConverter.ToUInt16(request, 1);
@@ -128,7 +133,7 @@ namespace Honeywell.SPMFlex.MainApp.Modbus
                 byte[] value = new byte[] { request[3], request[4] };
                 if (!engine.SetHoldingRegisterValue(address, value))
                 {
-                    return new byte[] { (byte)(function | 0x80), IllegalDataAddress };
+                    return ExceptionReply(function, IllegalDataAddress);
                 }
                 return request;
             }
@@ -142,7 +147,7 @@ namespace Honeywell.SPMFlex.MainApp.Modbus
                     byte[] value = ValueExtractor.GetBytes(request, 6 + 2 * i);
                     if (!engine.SetHoldingRegisterValue(address + i, value))
                     {
-                        return new byte[] { (byte)(function | 0x80), IllegalDataAddress };
+                        return ExceptionReply(function, IllegalDataAddress);
                     }
                 }
                 byte[] written = new byte[5];
@@ -158,7 +163,7 @@ namespace Honeywell.SPMFlex.MainApp.Modbus
                 byte[] value = engine.GetHoldingRegisterValue(address + i);
                 if (value == null)
                 {
-                    return new byte[] { (byte)(function | 0x80), IllegalDataAddress };
+                    return ExceptionReply(function, IllegalDataAddress);
                 }
                 Array.Copy(value, 0, reply, 2 + 2 * i, 2);
             }
