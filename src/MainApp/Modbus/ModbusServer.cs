@@ -130,7 +130,7 @@ namespace Honeywell.SPMFlex.MainApp.Modbus
 
             if (function == WriteSingleRegister)
             {
-                byte[] value = new byte[] { request[3], request[4] };
+                byte[] value = ValueExtractor.GetBytes(request, 3);
                 if (!engine.SetHoldingRegisterValue(address, value))
                 {
                     return ExceptionReply(function, IllegalDataAddress);
