@@ -113,6 +113,8 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp.Tests
             Assert.Equal(new byte[] { 0x83, 2 }, Device.Read(40100, 1));
             Assert.Equal(new byte[] { 0x90, 2 }, Device.WriteMany(40100, new byte[2]));
             Assert.Equal(new byte[] { 0x84, 1 }, Device.Modbus(4, 0, 200, 0, 1));
+            Assert.Equal(new byte[] { 0x83, 3 }, Device.Read(40201, 126));
+            Assert.Equal(new byte[] { 0x90, 3 }, Device.Modbus(16, 0, 216, 0, 2, 4, 0, 0));
 
             using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient("127.0.0.1", 502))
             {

@@ -21,6 +21,7 @@ namespace Honeywell.SPMFlex.MainApp.Modbus
 
         private const byte IllegalFunction = 1;
         private const byte IllegalDataAddress = 2;
+        private const byte IllegalDataValue = 3;
         private const byte ServerDeviceFailure = 4;
 
         private IModbusEngine engine;
@@ -139,6 +140,14 @@ namespace Honeywell.SPMFlex.MainApp.Modbus
             }
 
             int quantity = BigEndianBitConverter.ToUInt16(request, 3);
+
+            // A reply holds at most 125 registers, a request at most 123 to write.
+            int maximumQuantity = function == ReadHoldingRegisters ? 125 : 123;
+            if (quantity < 1 || quantity > maximumQuantity || (function == WriteMultipleRegisters &&
+                (request[5] != 2 * quantity || request.Length != 6 + 2 * quantity)))
+            {
+                return ExceptionReply(function, IllegalDataValue);
+            }
 
             if (function == WriteMultipleRegisters)
             {
