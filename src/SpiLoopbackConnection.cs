@@ -89,12 +89,17 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
                     }
 
                     byte[] data = new byte[length[0]];
-                    if (data.Length != clientStream.Read(data, 0, data.Length))
+                    for (int received = 0; received < data.Length; )
                     {
-                        return;
+                        int count = clientStream.Read(data, received, data.Length - received);
+                        if (count == 0)
+                        {
+                            return;
+                        }
+                        received += count;
                     }
 
-                    if (data[data.Length - 1] != END_OF_MESSAGE)
+                    if (data.Length < 2 || data[data.Length - 1] != END_OF_MESSAGE)
                     {
                         continue;
                     }

@@ -1,4 +1,5 @@
 using System.Net.Sockets;
+using System.Threading;
 
 using Xunit;
 
@@ -26,6 +27,12 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp.Tests
                 NetworkStream stream = client.GetStream();
                 Assert.Equal(new byte[] { 5, 7, 0, 1, 2, 0xFF }, Exchange(stream, 4, 7, 1, 2, 0xFF));
                 Assert.Equal(new byte[] { 4, 9, 0, 0xAA, 0xFF }, Exchange(stream, 3, 9, 0xAA, 0xFF));
+
+                // A frame that arrives in two parts.
+                client.NoDelay = true;
+                stream.Write(new byte[] { 4, 7 }, 0, 2);
+                Thread.Sleep(300);
+                Assert.Equal(new byte[] { 5, 7, 0, 1, 2, 0xFF }, Exchange(stream, 1, 2, 0xFF));
             }
         }
 
@@ -36,6 +43,8 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp.Tests
             {
                 NetworkStream stream = client.GetStream();
                 stream.Write(new byte[] { 3, 7, 5, 0x00 }, 0, 4);
+                // Frames too short to hold a domain and the end marker.
+                stream.Write(new byte[] { 0, 1, 0xFF }, 0, 3);
                 Assert.Equal(new byte[] { 3, 9, 1, 0xFF }, Exchange(stream, 2, 9, 0xFF));
                 Assert.Equal(new byte[] { 4, 7, 0, 5, 0xFF }, Exchange(stream, 3, 7, 5, 0xFF));
             }
