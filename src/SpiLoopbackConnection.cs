@@ -13,7 +13,7 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
     {
         private const int SPI_TUNNEL_PORT = 8462;
         private const int PENDING_CONNECTION_LIMIT = 2;
-        private const byte END_OF_MESSAGE = (byte)0xFF;
+        private const byte END_OF_MESSAGE = 0xFF;
         
         //
         // Error Handling
