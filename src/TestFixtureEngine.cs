@@ -70,7 +70,7 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
 
         public event Action TestImageDisplay;
         
-        private BacklightController TestBacklight = new BacklightController();
+        private BacklightController backlightController = new BacklightController();
         private PowerControl         powerControl = new PowerControl();
         
         private DatabaseLogging eventHistory = DatabaseLogging.GetDefaultLogging();
@@ -310,19 +310,19 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
             switch (BigEndianBitConverter.ToUInt16(value, 0))
             {
                 case BacklightOff:
-                    TestBacklight.SetBacklightLevel(0);
+                    backlightController.SetBacklightLevel(0);
                     return true;
 
                 case BacklightDim:
-                    TestBacklight.SetBacklightLevel(40);
+                    backlightController.SetBacklightLevel(40);
                     return true;
 
                 case BacklightIn:
-                    TestBacklight.SetBacklightLevel(60);
+                    backlightController.SetBacklightLevel(60);
                     return true;
 
                 case BacklightOut:
-                    TestBacklight.SetBacklightLevel(90);
+                    backlightController.SetBacklightLevel(90);
                     return true;
 
                 case MacUpdate:
