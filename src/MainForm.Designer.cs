@@ -31,7 +31,7 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
             this.testAppIndication = new System.Windows.Forms.Label();
             this.IPAddressField = new System.Windows.Forms.Label();
             this.testBox = new System.Windows.Forms.PictureBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.connectionStatusLabel = new System.Windows.Forms.Label();
             this.ConnectionStatus = new System.Windows.Forms.TextBox();
             this.spiTimer = new System.Windows.Forms.Timer();
             this.ipTimer = new System.Windows.Forms.Timer();
@@ -64,14 +64,14 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
             this.testBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
             this.testBox.Visible = false;
             // 
-            // label1
+            // connectionStatusLabel
             // 
-            this.label1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            this.connectionStatusLabel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.label1.Location = new System.Drawing.Point(12, 53);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(295, 20);
-            this.label1.Text = "SPI connection status:";
+            this.connectionStatusLabel.Location = new System.Drawing.Point(12, 53);
+            this.connectionStatusLabel.Name = "connectionStatusLabel";
+            this.connectionStatusLabel.Size = new System.Drawing.Size(295, 20);
+            this.connectionStatusLabel.Text = "SPI connection status:";
             // 
             // ConnectionStatus
             // 
@@ -99,7 +99,7 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
             this.ClientSize = new System.Drawing.Size(320, 240);
             this.ControlBox = false;
             this.Controls.Add(this.ConnectionStatus);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.connectionStatusLabel);
             this.Controls.Add(this.IPAddressField);
             this.Controls.Add(this.testAppIndication);
             this.Controls.Add(this.testBox);
@@ -119,7 +119,7 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
         private System.Windows.Forms.Label testAppIndication;
         private System.Windows.Forms.Label IPAddressField;
         private System.Windows.Forms.PictureBox testBox;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label connectionStatusLabel;
         private System.Windows.Forms.TextBox ConnectionStatus;
         private System.Windows.Forms.Timer spiTimer;
         private System.Windows.Forms.Timer ipTimer;
