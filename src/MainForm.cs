@@ -82,8 +82,7 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
         {
             if (this.InvokeRequired)
             {
-                SpiLoopbackConnection.ErrorHandler d = new SpiLoopbackConnection.ErrorHandler(this.SPIError);
-                this.BeginInvoke(d, ex);
+                this.BeginInvoke(new SpiLoopbackConnection.ErrorHandler(this.SPIError), ex);
                 return;
             }
             this.ConnectionStatus.Text = ex.Message +"\r\n" +ex.StackTrace;
@@ -93,8 +92,7 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
         {
             if (this.InvokeRequired)
             {
-                Action d = new Action(this.TestImage);
-                this.BeginInvoke(d);
+                this.BeginInvoke(new Action(this.TestImage));
                 return;
             }
 

@@ -15,8 +15,7 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
         [MTAThread]
         static void Main()
         {
-            MainForm mainForm = new MainForm();
-            Application.Run(mainForm);
+            Application.Run(new MainForm());
         }
 
     }

@@ -376,8 +376,7 @@ namespace Honeywell.SPMFlex.ManufacturingTestApp
 
         private uint GetTime()
         {
-            DateTime currentTime = DateTime.Now;
-            return Convert.ToUInt32(currentTime.Subtract(baseTime).TotalSeconds);
+            return Convert.ToUInt32(DateTime.Now.Subtract(baseTime).TotalSeconds);
         }
 
         private byte[] macAddrToWrite;
